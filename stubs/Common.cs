@@ -140,7 +140,7 @@ namespace Vintagestory.API.Common
 
         public virtual void PerformSnowLevelUpdate(IBulkBlockAccessor blockAccessor, BlockPos pos, Block newBlock, float snowLevel)
         {
-            if (newBlock.Id != Id) blockAccessor.ExchangeBlock(newBlock.Id, pos);
+            blockAccessor.ExchangeBlock(newBlock.Id, pos);
         }
     }
 
