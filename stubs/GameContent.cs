@@ -96,6 +96,9 @@ namespace Vintagestory.GameContent
 
         public BlockReinforcement GetReinforcment(BlockPos pos) => reinforcements.GetValueOrDefault(pos);
 
+        /// <summary>The game calls this when the block at the position is replaced.</summary>
+        public void ClearReinforcement(BlockPos pos) => reinforcements.Remove(pos);
+
         public bool StrengthenBlock(BlockPos pos, IPlayer byPlayer, int strength)
         {
             if (!reinforcements.ContainsKey(pos)) reinforcements[pos] = new BlockReinforcement();

@@ -188,7 +188,7 @@ namespace Vintagestory.Host
             Print($"{player.PlayerName}: at {player.Entity.ServerPos}, health {player.Entity.Health}/{player.Entity.MaxHealth}, saturation {player.Entity.Saturation}/{player.Entity.MaxSaturation}, role {player.Role}, noclip {player.NoClip}, {(player.ClientId > 0 ? "online" : "offline")}, holds {player.ActiveHotbarSlot.Itemstack?.ToString() ?? "nothing"}");
         }
 
-        /// <summary>Prints the block, its boxes and every field of its block entity; on the client side, also what the entity hands over in OnTesselation.</summary>
+        /// <summary>Prints the block, its boxes, its reinforcement and every field of its block entity; on the client side, also what the entity hands over in OnTesselation.</summary>
         private void ShowBlock(BlockPos pos)
         {
             Block block = GetBlock(pos);
@@ -196,6 +196,8 @@ namespace Vintagestory.Host
             Print("  collision boxes: " + Describe(block.GetCollisionBoxes(this, pos)));
             Print("  selection boxes: " + Describe(block.GetSelectionBoxes(this, pos)));
             Print("  particle box: " + Describe(block.GetParticleBreakBox(this, pos, BlockFacing.UP)));
+            BlockReinforcement reinforcement = GetModSystem<ModSystemBlockReinforcement>()?.GetReinforcment(pos);
+            if (reinforcement != null) Print($"  reinforcement: strength {reinforcement.Strength}, locked {reinforcement.Locked} by {reinforcement.LockedByItemCode}");
             BlockEntity entity = GetBlockEntity(pos);
             if (entity == null) return;
             for (Type type = entity.GetType(); type != typeof(BlockEntity); type = type.BaseType)

@@ -261,10 +261,11 @@ namespace Vintagestory.Host
         public Block GetBlock(int x, int y, int z) => GetBlock(new BlockPos(x, y, z));
         public void SetBlock(int blockId, BlockPos pos) => SetBlock(blockId, pos, null);
 
-        /// <summary>Removes the block entity that stood there, then creates and initializes the new block's one.</summary>
+        /// <summary>Removes the block entity and reinforcement that stood there, then creates and initializes the new block's one.</summary>
         public void SetBlock(int blockId, BlockPos pos, ItemStack byItemstack)
         {
             if (entities.Remove(pos, out BlockEntity old)) old.OnBlockRemoved();
+            GetModSystem<ModSystemBlockReinforcement>()?.ClearReinforcement(pos);
             blockIds[pos] = blockId;
             if (blocks[blockId].EntityClass != null) CreateEntity(blocks[blockId], pos).OnBlockPlaced(byItemstack);
         }
