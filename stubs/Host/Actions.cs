@@ -107,7 +107,7 @@ namespace Vintagestory.Host
         private void Act(GamePlayer player, string[] w)
         {
             player.LastHeardMs = ElapsedMilliseconds;
-            BlockSelection selection = w.Length > 4 ? new BlockSelection { Position = Pos(w, 2) } : null;
+            BlockSelection selection = w.Length > 4 && w[1] != "at" ? new BlockSelection { Position = Pos(w, 2) } : null;
             switch (w[1])
             {
                 case "at":
