@@ -22,11 +22,10 @@ namespace Vintagestory.API.Client
         void TesselateShape(Block block, Shape shape, out MeshData modeldata, Vec3f meshRotationDeg = null, int? quantityElements = null, string[] selectiveElements = null);
     }
 
-    /// <summary>A mesh of the stand-in: the shape elements it was tesselated from, and their turn.</summary>
+    /// <summary>A mesh of the stand-in: the shape elements it was tesselated from.</summary>
     public class MeshData
     {
         public string[] Elements;
-        public Vec3f Rotation;
         public override string ToString() => string.Join(", ", Elements ?? new string[0]);
     }
 

@@ -1,5 +1,6 @@
 // Stand-in for the Vintage Story game's API (MathTools, Datastructures, Util, Config), written from the four parts' calls. It is not the game.
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json.Linq;
@@ -31,7 +32,6 @@ namespace Vintagestory.API.MathTools
         /// <summary>Turned clockwise seen from above: north, east, south, west; up and down stay.</summary>
         public BlockFacing GetCW() => Index < 4 ? ALLFACES[(Index + 1) % 4] : this;
         public BlockFacing GetCCW() => Index < 4 ? ALLFACES[(Index + 3) % 4] : this;
-        public override string ToString() => Code;
     }
 
     public record Vec3d(double X, double Y, double Z);
@@ -122,7 +122,7 @@ namespace Vintagestory.API.Config
     public static class Lang
     {
         /// <summary>Names by "domain:key", read from each domain's lang/en.json when the assets load.</summary>
-        public static readonly Dictionary<string, string> Entries = new Dictionary<string, string>();
+        public static readonly ConcurrentDictionary<string, string> Entries = new ConcurrentDictionary<string, string>();
         public static string Get(string key) => Entries.TryGetValue(key.Contains(':') ? key : "game:" + key, out string name) ? name : key;
     }
 }

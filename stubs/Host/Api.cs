@@ -64,10 +64,10 @@ namespace Vintagestory.Host
             return File.Exists(path) ? JsonConvert.DeserializeObject<Shape>(File.ReadAllText(path)) : null;
         }
 
-        /// <summary>A plain tesselator: the mesh keeps the elements that were asked for, and the turn.</summary>
+        /// <summary>A plain tesselator: the mesh keeps the elements that were asked for.</summary>
         public void TesselateShape(Block block, Shape shape, out MeshData modeldata, Vec3f meshRotationDeg = null, int? quantityElements = null, string[] selectiveElements = null)
         {
-            modeldata = new MeshData { Elements = selectiveElements, Rotation = meshRotationDeg };
+            modeldata = new MeshData { Elements = selectiveElements };
         }
     }
 
