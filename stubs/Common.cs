@@ -92,10 +92,7 @@ namespace Vintagestory.API.Common
         public virtual void OnHeldInteractStart(ItemSlot slot, EntityAgent byEntity, BlockSelection blockSel, EntitySelection entitySel, bool firstEvent, ref EnumHandHandling handling) { }
     }
 
-    public class Item : CollectibleObject
-    {
-        public int Id;
-    }
+    public class Item : CollectibleObject { }
 
     public class Block : CollectibleObject
     {

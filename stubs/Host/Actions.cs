@@ -82,10 +82,12 @@ namespace Vintagestory.Host
                     if (w.Contains("locked")) reinforcement.TryLock(Pos(w, 1), null, "game:padlock-iron");
                     break;
                 case "snow":
-                    Block block = GetBlock(Pos(w, 1));
-                    Block snowVariant = block.GetSnowCoveredVariant(Pos(w, 1), float.Parse(w[4]));
+                    BlockPos pos = Pos(w, 1);
+                    float snowLevel = float.Parse(w[4]);
+                    Block block = GetBlock(pos);
+                    Block snowVariant = block.GetSnowCoveredVariant(pos, snowLevel);
                     if (snowVariant == null) Print($"{block.Code} has no snow variant");
-                    else block.PerformSnowLevelUpdate(this, Pos(w, 1), snowVariant, float.Parse(w[4]));
+                    else block.PerformSnowLevelUpdate(this, pos, snowVariant, snowLevel);
                     break;
                 case "show":
                     if (w[1] == "config") Print(config.ToString());

@@ -47,6 +47,7 @@ namespace Vintagestory.Host
         // What the mods registered, anew at each start.
         private List<Block> blocks;
         private List<Item> items;
+        private int groundId;
         internal Dictionary<string, Type> blockClasses, entityClasses, itemClasses;
         internal readonly Dictionary<string, (string privilege, ServerChatCommandDelegate handler)> commands = new Dictionary<string, (string, ServerChatCommandDelegate)>();
         private readonly List<(EnumServerRunPhase phase, Action action)> runPhases = new List<(EnumServerRunPhase, Action)>();
@@ -164,10 +165,10 @@ namespace Vintagestory.Host
                 foreach ((string code, JObject type) in Types(domainFolder, "itemtypes"))
                 {
                     Item item = (Item)Activator.CreateInstance(itemClasses[(string)type["class"] ?? "Item"]);
-                    item.Id = items.Count;
                     items.Add(Fill(item, domain, code, type));
                 }
                 string lang = Path.Combine(domainFolder, "lang", "en.json");
+                if (domain == "game") groundId = GetBlock(new AssetLocation("game:rock-granite")).Id;
                 if (File.Exists(lang)) foreach (JProperty entry in JObject.Parse(File.ReadAllText(lang)).Properties()) Lang.Entries[domain + ":" + entry.Name] = (string)entry.Value;
             }
         }
@@ -257,7 +258,7 @@ namespace Vintagestory.Host
         public bool TryAccess(IPlayer player, BlockPos pos, EnumBlockAccessFlags accessFlag) => !claims.TryGetValue(pos, out string owner) || owner == player.PlayerUID;
 
         // IBlockAccessor
-        public Block GetBlock(BlockPos pos) => blocks[blockIds.TryGetValue(pos, out int id) ? id : pos.Y <= GroundHeight ? GetBlock(new AssetLocation("game:rock-granite")).Id : 0];
+        public Block GetBlock(BlockPos pos) => blocks[blockIds.TryGetValue(pos, out int id) ? id : pos.Y <= GroundHeight ? groundId : 0];
         public Block GetBlock(int x, int y, int z) => GetBlock(new BlockPos(x, y, z));
         public void SetBlock(int blockId, BlockPos pos) => SetBlock(blockId, pos, null);
 
