@@ -176,6 +176,19 @@ namespace Tests
         }
 
         [Fact]
+        public void WarnAndMuteReachTheNamedPlayerAfterTheRecordsAreReloaded()
+        {
+            using Game game = Joined();
+            string said = game.Run("Boss: /loadconfig", "Ann: /sethome shed", "Boss: /sethome hall", "Boss: /warn Ann", "Boss: /mute Ann", "Ann: hello", "Boss: /pinfo Ann");
+            Assert.Contains("[to Ann] You try to speak but no words come out.", said);
+            Assert.Contains("Name: Ann", said);
+            Assert.Contains("Warnings: 1", said);
+            string own = game.Run("Boss: /myinfo");
+            Assert.Contains("Warnings: 0", own);
+            Assert.Contains("Muted: False", own);
+        }
+
+        [Fact]
         public void RulesAreAddedListedAndRemoved()
         {
             using Game game = Joined();

@@ -108,7 +108,6 @@ namespace Vintagestory.Host
 
         private void Act(GamePlayer player, string[] w)
         {
-            player.LastHeardMs = ElapsedMilliseconds;
             BlockSelection selection = w.Length > 4 && w[1] != "at" ? new BlockSelection { Position = Pos(w, 2) } : null;
             switch (w[1])
             {
@@ -155,6 +154,7 @@ namespace Vintagestory.Host
                 default:
                     throw new ArgumentException("unknown action " + w[1]);
             }
+            player.LastHeardMs = ElapsedMilliseconds;
         }
 
         public void Leave(GamePlayer player)
@@ -169,7 +169,6 @@ namespace Vintagestory.Host
         /// <summary>Says a chat line: a /command goes to its handler if the player holds its privilege, other text through PlayerChat and then to all.</summary>
         private void Say(GamePlayer player, string text)
         {
-            player.LastHeardMs = ElapsedMilliseconds;
             if (text.StartsWith("/"))
             {
                 string[] parts = text.Substring(1).Split(' ', StringSplitOptions.RemoveEmptyEntries);
@@ -177,12 +176,14 @@ namespace Vintagestory.Host
                 if (!commands.TryGetValue(name, out var command)) Print($"[to {player.PlayerName}] Unknown command /{name}");
                 else if (command.privilege != null && !player.HasPrivilege(command.privilege)) Print($"[to {player.PlayerName}] You do not have the privilege {command.privilege} for /{name}");
                 else command.handler(player, 0, new CmdArgs(parts.Skip(1).ToArray()));
+                player.LastHeardMs = ElapsedMilliseconds;
                 return;
             }
             string data = null;
             BoolRef consumed = new BoolRef();
             PlayerChat?.Invoke(player, 0, ref text, ref data, consumed);
             if (!consumed.value) Print($"[to all] {player.PlayerName}: {text}");
+            player.LastHeardMs = ElapsedMilliseconds;
         }
 
         private void ShowPlayer(GamePlayer player)

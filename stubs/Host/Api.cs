@@ -93,7 +93,7 @@ namespace Vintagestory.Host
         public IPlayerInventoryManager InventoryManager => this;
         public ItemSlot ActiveHotbarSlot { get; } = new ItemSlot();
         public int ClientId { get; set; }
-        /// <summary>Seconds since the player's last action was heard.</summary>
+        /// <summary>Seconds since the player's last line was heard; a line is noted once carried out, so /ping gives the time since the previous one.</summary>
         public float Ping => (host.ElapsedMilliseconds - LastHeardMs) / 1000f;
         public bool HasPrivilege(string privilegeCode) => Role == "admin" || privilegeCode == Privilege.chat;
         public EntityPos GetSpawnPosition(bool consumeSpawn) => host.DefaultSpawnPosition;

@@ -375,7 +375,7 @@ namespace VintagestoryServerUtils
             {
                 if (getPlayerIDByName(args[0]) > -1)
                 {
-                    api.Server.Players[getPlayerIDByName(args[0])].SetRole("suplayer");
+                    Array.Find(api.Server.Players, p => p.PlayerName == args[0]).SetRole("suplayer");
                     api.SendMessage(player, 0, args[0] + " has been stripped of their admin status and is now a regular player.", EnumChatType.CommandSuccess);
                 }
                 else if (getPlayerIDByName(args[0]) == -1)
@@ -983,7 +983,8 @@ namespace VintagestoryServerUtils
             {
                 if (api.Server.Players[i].PlayerName == name)
                 {
-                    return i;
+                    CheckIfPlayerExists(api.Server.Players[i], 0);
+                    return getPlayerIdByUID(api.Server.Players[i].PlayerUID);
                 }
             }
             return -1;
