@@ -24,9 +24,11 @@ namespace Vintagestory.Host
             SynchronizationContext.SetSynchronizationContext(mainThreadContext);
             try
             {
-                if (w[0].EndsWith(":")) Say(Player(w[0].TrimEnd(':')), line.Substring(line.IndexOf(':') + 1).Trim());
-                else if (w.Length > 1 && players.Any(p => p.PlayerName == w[0])) Act(Player(w[0]), w);
+                GamePlayer speaker = null;
+                if (w[0].EndsWith(":")) Say(speaker = Player(w[0].TrimEnd(':')), line.Substring(line.IndexOf(':') + 1).Trim());
+                else if (w.Length > 1 && players.Any(p => p.PlayerName == w[0])) Act(speaker = Player(w[0]), w);
                 else Serve(w);
+                if (speaker != null) speaker.LastHeardMs = ElapsedMilliseconds;
             }
             finally
             {
@@ -154,7 +156,6 @@ namespace Vintagestory.Host
                 default:
                     throw new ArgumentException("unknown action " + w[1]);
             }
-            player.LastHeardMs = ElapsedMilliseconds;
         }
 
         public void Leave(GamePlayer player)
@@ -176,14 +177,12 @@ namespace Vintagestory.Host
                 if (!commands.TryGetValue(name, out var command)) Print($"[to {player.PlayerName}] Unknown command /{name}");
                 else if (command.privilege != null && !player.HasPrivilege(command.privilege)) Print($"[to {player.PlayerName}] You do not have the privilege {command.privilege} for /{name}");
                 else command.handler(player, 0, new CmdArgs(parts.Skip(1).ToArray()));
-                player.LastHeardMs = ElapsedMilliseconds;
                 return;
             }
             string data = null;
             BoolRef consumed = new BoolRef();
             PlayerChat?.Invoke(player, 0, ref text, ref data, consumed);
             if (!consumed.value) Print($"[to all] {player.PlayerName}: {text}");
-            player.LastHeardMs = ElapsedMilliseconds;
         }
 
         private void ShowPlayer(GamePlayer player)
