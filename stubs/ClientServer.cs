@@ -39,7 +39,7 @@ namespace Vintagestory.API.Server
     public delegate void PlayerDeathDelegate(IServerPlayer byPlayer, DamageSource damageSource);
     public delegate void PlayerChatDelegate(IServerPlayer byPlayer, int channelId, ref string message, ref string data, BoolRef consumed);
     public delegate void BlockBrokenDelegate(IServerPlayer byPlayer, int oldblockId, BlockSelection blockSel);
-    public delegate void BlockPlacedDelegate(IServerPlayer byPlayer, int blockId, BlockSelection blockSel, ItemStack withItemStack);
+    public delegate void BlockPlacedDelegate(IServerPlayer byPlayer, int oldblockId, BlockSelection blockSel, ItemStack withItemStack);
     public delegate void BlockUsedDelegate(IServerPlayer byPlayer, BlockSelection blockSel);
 
     public enum EnumServerRunPhase { GameReady, Shutdown }

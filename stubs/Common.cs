@@ -156,6 +156,7 @@ namespace Vintagestory.API.Common
         public ITreeAttribute Attributes = new TreeAttribute();
         public ItemStack(CollectibleObject collectible, int stacksize = 1) { Collectible = collectible; StackSize = stacksize; }
         public Item Item => Collectible as Item;
+        public Block Block => Collectible as Block;
         public string GetName() => Config.Lang.Get(Collectible.Code.Domain + ":" + (Item != null ? "item-" : "block-") + Collectible.Code.Path);
         public override string ToString() => StackSize + "x " + Collectible.Code + (Attributes.GetAsString("durability") is string d ? " (durability " + d + ")" : "");
     }

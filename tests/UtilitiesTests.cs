@@ -173,6 +173,10 @@ namespace Tests
             Assert.DoesNotContain("[to all] Ann", muted);
             Assert.Contains("[to all] Ann: hello", game.Run("Boss: /unmute Ann", "Ann: hello"));
             Assert.Contains("Ghost doesn't exist.", game.Run("Boss: /mute Ghost"));
+            File.WriteAllText(game.ConfigFile("MineNo\\default\\PlayerData.json"), "{ \"players\": [] }");
+            string reset = game.Run("Boss: /loadconfig", "Ann: hello", "Ann: /spawn");
+            Assert.Contains("[to all] Ann: hello", reset);
+            Assert.Contains("Teleporting to Spawn!", reset);
         }
 
         [Fact]
@@ -192,7 +196,7 @@ namespace Tests
         public void RulesAreAddedListedAndRemoved()
         {
             using Game game = Joined();
-            Assert.Contains("No rules to display.", game.Run("Ann: /rules"));
+            Assert.Contains("No rules to display.", game.Run("Ann: /rules add Be mean"));
             Assert.Contains("Please type a rule.", game.Run("Boss: /rules add"));
             game.Run("Boss: /rules add Be nice", "Boss: /rules add No griefing");
             Assert.Contains("Please type the rule number", game.Run("Boss: /rules remove 3"));
@@ -240,6 +244,12 @@ namespace Tests
             Assert.Contains("Be kind", File.ReadAllText(file));
             game.Open();
             Assert.Contains("Unknown command /homelist", game.Run("Ann: /homelist"));
+            game.Host.Stop();
+            File.Delete(file);
+            game.Open();
+            string kept = game.Run("Ann: /homelist", "Ann: /warplist");
+            Assert.Contains("- base", kept);
+            Assert.Contains("- market", kept);
         }
 
         [Fact]

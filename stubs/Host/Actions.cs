@@ -131,10 +131,11 @@ namespace Vintagestory.Host
                     Block block = GetBlock(new AssetLocation(w[5])) ?? throw new ArgumentException("no block " + w[5]);
                     ItemStack stack = new ItemStack(block);
                     string failureCode = "";
+                    int replacedBlockId = GetBlock(selection.Position).Id;
                     player.Entity.Controls.CtrlKey = w.Contains("ctrl");
                     bool placed = block.TryPlaceBlock(this, player, stack, selection, ref failureCode);
                     player.Entity.Controls.CtrlKey = false;
-                    if (placed) DidPlaceBlock?.Invoke(player, block.Id, selection, stack);
+                    if (placed) DidPlaceBlock?.Invoke(player, replacedBlockId, selection, stack);
                     else Print($"[to {player.PlayerName}] cannot place {w[5]} at {selection.Position}: {failureCode}");
                     break;
                 case "break":

@@ -153,7 +153,7 @@ namespace VintagestoryServerUtils
         private void ServerUptime(IServerPlayer player, int groupId, CmdArgs args)
         {
             TimeSpan t = TimeSpan.FromMilliseconds(api.World.ElapsedMilliseconds);
-            string uptime = string.Format("{0:D2}h:{1:D2}m:{2:D2}s", t.Hours, t.Minutes, t.Seconds);
+            string uptime = string.Format("{0:D2}h:{1:D2}m:{2:D2}s", (int)t.TotalHours, t.Minutes, t.Seconds);
             api.SendMessage((player as IPlayer), groupId, ("<icon name=wpRuins></icon><strong>Server Uptime: </strong>" + uptime).ToString(), EnumChatType.CommandSuccess, null);
         }
 
@@ -277,6 +277,7 @@ namespace VintagestoryServerUtils
         }
         public void ChatLog(IServerPlayer player, int channelId, ref string message, ref string data, Vintagestory.API.Datastructures.BoolRef consumed)
         {
+            CheckIfPlayerExists(player, 0);
             if (playerData.players[getPlayerIdByUID(player.PlayerUID)].isMuted)
             {
                 consumed.value = true;
@@ -325,6 +326,7 @@ namespace VintagestoryServerUtils
 
         public void ShowMyInfo(IServerPlayer player, int groupId, CmdArgs args)
         {
+            CheckIfPlayerExists(player, groupId);
             api.SendMessage(player, 0, "Name: " + playerData.players[getPlayerIdByUID(player.PlayerUID)].playerName, EnumChatType.CommandSuccess);
             api.SendMessage(player, 0, "UID: " + playerData.players[getPlayerIdByUID(player.PlayerUID)].playerUID, EnumChatType.CommandSuccess);
             api.SendMessage(player, 0, "Warnings: " + playerData.players[getPlayerIdByUID(player.PlayerUID)].warnPoints.ToString("#,##0"), EnumChatType.CommandSuccess);
@@ -426,7 +428,7 @@ namespace VintagestoryServerUtils
         public void Rules(IServerPlayer player, int groupId, CmdArgs args)
         {
             String tempString = "";
-            if (args.Length > 0)
+            if (args.Length > 0 && player.HasPrivilege("controlserver"))
             {
                 if (args[0] == "add")
                 {
@@ -504,10 +506,10 @@ namespace VintagestoryServerUtils
         {
             CheckIfPlayerExists(player, 0);
 
-            string blockCode = Lang.Get("game:block-" + api.World.Blocks[oldblockId].Code.Path);
-            if (oldblockId <= 0) return;
+            string blockCode = Lang.Get("game:block-" + withItemStack.Block.Code.Path);
+            if (withItemStack.Block.Id <= 0) return;
             blockLog.blockLog.Add(("[PLACED] " + DateTime.Now.ToString() +  "  X:" + blockSel.Position.X.ToString() + " Y:" + blockSel.Position.Y.ToString() + " Z:" + blockSel.Position.Z.ToString() +
-                " " + player.PlayerName + " [" + oldblockId + "]" + blockCode).ToString());
+                " " + player.PlayerName + " [" + withItemStack.Block.Id + "]" + blockCode).ToString());
             api.StoreModConfig(blockLog, "MineNo\\" + WorldName() + "\\logs\\" + DateTime.Now.ToString("yyyy'-'MM'-'dd") + "_Blocklog.json");
         }
 
@@ -518,7 +520,6 @@ namespace VintagestoryServerUtils
 
             string blockCode = Lang.Get("game:block-" + api.World.Blocks[oldblockId].Code.Path);
             if (oldblockId <= 0) return;
-            api.SendMessage(player, 0, DateTime.Now.ToString(), EnumChatType.CommandSuccess);
 
             blockLog.blockLog.Add(("[BROKE] " + DateTime.Now.ToString() + "  X:" + blockSel.Position.X.ToString() + " Y:" + blockSel.Position.Y.ToString() + " Z:" + blockSel.Position.Z.ToString() +
                 " " + player.PlayerName + " [" + oldblockId + "]" + blockCode).ToString());
@@ -671,7 +672,7 @@ namespace VintagestoryServerUtils
             if (serverUtilsConfigTemp == null)
             {
                 Console.WriteLine("MineNo config doesnt exist so making one.");
-                ConfigSave();
+                api.StoreModConfig(serverUtilsConfig, "MineNo\\" + WorldName() + "\\MainConfig.json");
             }
             else
             {
@@ -683,7 +684,7 @@ namespace VintagestoryServerUtils
             if (playerDataTemp == null)
             {
                 Console.WriteLine("Player data doesnt exist so making one.");
-                ConfigSave();
+                api.StoreModConfig(playerData, "MineNo\\" + WorldName() + "\\PlayerData.json");
             }
             else
             {
@@ -774,6 +775,7 @@ namespace VintagestoryServerUtils
 
         private void WarpTele(IServerPlayer player, int groupId, CmdArgs args)
         {
+            CheckIfPlayerExists(player, groupId);
             if (player.Entity.RemainingActivityTime("WarpCooldown") <= 0)
             {
                 if (args.Length == 0)
@@ -1106,6 +1108,7 @@ namespace VintagestoryServerUtils
 
         private void Me(IServerPlayer player, int groupId, CmdArgs args) // allows the command /me to be used.
         {
+            CheckIfPlayerExists(player, groupId);
             if (args.Length > 0)
             {
                 string tempMessage = "";
@@ -1139,6 +1142,7 @@ namespace VintagestoryServerUtils
 
         private void SpawnTele(IServerPlayer player, int groupId, CmdArgs args) // teleports a player to spawn.
         {
+            CheckIfPlayerExists(player, groupId);
             if (player.Entity.RemainingActivityTime("SpawnCooldown") <= 0)
             {
                 playerData.players[getPlayerIdByUID(player.PlayerUID)].backPosition = new Vector3(player.WorldData.EntityPlayer.SidedPos.X, player.WorldData.EntityPlayer.SidedPos.Y, player.WorldData.EntityPlayer.SidedPos.Z);
@@ -1219,6 +1223,7 @@ namespace VintagestoryServerUtils
 
         private async void RTP(IServerPlayer player, int groupId, CmdArgs args) // teleports a player randomly on the map.
         {
+            CheckIfPlayerExists(player, groupId);
             if (player.Entity.RemainingActivityTime("RTPCooldown") <= 0)
             {
                 if (args.Length > 0) // Uses the given distance as the search radius.
@@ -1352,6 +1357,7 @@ namespace VintagestoryServerUtils
 
         private void Back(IServerPlayer player, int groupId, CmdArgs args)
         {
+            CheckIfPlayerExists(player, groupId);
             if (player.Entity.RemainingActivityTime("BackCooldown") <= 0)
             {
                 if (playerData.players[getPlayerIdByUID(player.PlayerUID)].backPosition == null)
@@ -1389,7 +1395,7 @@ namespace VintagestoryServerUtils
         public void FindOre(IServerPlayer player, int groupId, CmdArgs args)
         {
             int n = 0;
-            if (args.Length > 0 && Convert.ToInt32(args[0]) >= 0)
+            if (args.Length > 0 && args[0].All(char.IsDigit) && Convert.ToInt32(args[0]) >= 0)
             {
                 if (player.InventoryManager.ActiveHotbarSlot.Itemstack != null && player.InventoryManager.ActiveHotbarSlot.Itemstack.GetName().Contains("prospecting pick"))
                 {
