@@ -108,12 +108,12 @@ namespace Tests
         [Fact]
         public void ARestartRestoresTheSameShape()
         {
-            using Game game = Placed("Bob place 2048 11 2045 oneroof:roof-free", "Bob place 2048 11 2044 oneroof:roof-free", "Bob place 2048 12 2045 oneroof:roof-free");
-            string before = game.Run("show 2048 11 2045");
+            using Game game = Placed("Bob place 2048 11 2045 oneroof:roof-free", "Bob place 2048 11 2044 oneroof:roof-free", "Bob place 2048 12 2045 oneroof:roof-free", "Bob place 2051 11 2048 oneroof:roof-free");
+            string before = game.Run("show 2048 11 2045", "show 2051 11 2048");
             OneRoofEntity old = game.Entity<OneRoofEntity>(2048, 11, 2045);
             game.Run("restart");
             Assert.NotSame(old, game.Entity<OneRoofEntity>(2048, 11, 2045));
-            Assert.Equal(before, game.Run("show 2048 11 2045"));
+            Assert.Equal(before, game.Run("show 2048 11 2045", "show 2051 11 2048"));
         }
 
         [Fact]

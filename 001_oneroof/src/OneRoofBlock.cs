@@ -65,7 +65,7 @@ namespace oneroof.src
             if (eek != null)
                 return eek.GetCollisionBoxes();
 
-            return base.GetCollisionBoxes(blockAccessor, pos);
+            return base.GetSelectionBoxes(blockAccessor, pos);
         }
 
         public override void PerformSnowLevelUpdate(IBulkBlockAccessor blockAccessor, BlockPos pos, Block newBlock, float snowLevel)

@@ -103,7 +103,7 @@ namespace Vintagestory.Host
             if (Api is ICoreServerAPI sapi) Mods.ForEach(mod => mod.StartServerSide(sapi));
             foreach (KeyValuePair<BlockPos, TreeAttribute> stored in storedEntities)
             {
-                CreateEntity(blocks[blockIds[stored.Key]], stored.Key).FromTreeAttributes(stored.Value, this);
+                CreateEntity(blocks[blockIds[stored.Key]], stored.Key, stored.Value);
             }
             storedEntities.Clear();
             Print("Started mod systems: " + string.Join(", ", Mods.Select(mod => mod.GetType().FullName)));
@@ -195,12 +195,14 @@ namespace Vintagestory.Host
             return collectible;
         }
 
-        private BlockEntity CreateEntity(Block block, BlockPos pos)
+        /// <summary>A restored entity gets its tree attributes before Initialize, as a loaded chunk hands them over.</summary>
+        private BlockEntity CreateEntity(Block block, BlockPos pos, TreeAttribute tree = null)
         {
             BlockEntity entity = (BlockEntity)Activator.CreateInstance(entityClasses[block.EntityClass]);
             entity.Pos = pos;
             entity.Block = block;
             entities[pos] = entity;
+            if (tree != null) entity.FromTreeAttributes(tree, this);
             entity.Initialize(Api);
             return entity;
         }

@@ -890,6 +890,8 @@ namespace oneroof.src
             Support.Slopes = Block.Attributes["slopes"].AsArray<int>().ToList<int>();
             Support.Eaves = Block.Attributes["eaves"].AsBool(false);
             Support.Ridge = Block.Attributes["ridge"].AsBool(false);
+            EnqueueRebuild();
+            EnqueueSecondaryRebuild();
 
             for (int i = 0; i < 6; i++)
             {
@@ -977,9 +979,9 @@ namespace oneroof.src
             if (AdjacentEntity(BlockFacing.DOWN.Index) != null)
             {
                 BlockPos DownPos = Pos.AddCopy(BlockFacing.DOWN);
-                Block newblock = Block.GetSnowCoveredVariant(DownPos, snowlevel);
+                Block newblock = AdjacentEntity(BlockFacing.DOWN.Index).Block.GetSnowCoveredVariant(DownPos, snowlevel);
                 if (newblock != null)
-                    Block.PerformSnowLevelUpdate(blockAccessor, DownPos, newblock, snowlevel);
+                    AdjacentEntity(BlockFacing.DOWN.Index).Block.PerformSnowLevelUpdate(blockAccessor, DownPos, newblock, snowlevel);
             }
         }
     }
