@@ -164,6 +164,7 @@ namespace Vintagestory.API.Common
     public class ItemSlot
     {
         public ItemStack Itemstack;
+        public ItemSlot(InventoryBase inventory) { }
         public ItemStack TakeOut(int quantity)
         {
             if (Itemstack == null) return null;
@@ -182,7 +183,7 @@ namespace Vintagestory.API.Common
     {
         private readonly ItemSlot[] slots;
         public HashSet<string> openedByPlayerGUIds = new HashSet<string>();
-        public InventoryBase(int quantitySlots) { slots = Enumerable.Range(0, quantitySlots).Select(_ => new ItemSlot()).ToArray(); }
+        public InventoryBase(int quantitySlots) { slots = Enumerable.Range(0, quantitySlots).Select(_ => new ItemSlot(this)).ToArray(); }
         public int Count => slots.Length;
         public ItemSlot this[int slotId] { get => slots[slotId]; set => slots[slotId] = value; }
     }

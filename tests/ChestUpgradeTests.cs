@@ -22,7 +22,7 @@ namespace Tests
         {
             using Game game = ChestWithItems();
             game.Entity<BlockEntityGenericTypedContainer>(2050, 11, 2050).MeshAngle = 1.5f;
-            string said = game.Run("Bob hold extrachests:chestupgrade-copper", "Bob use 2050 11 2050 sneak");
+            string said = game.Run("Bob hold extrachests:chestupgrade-copper", "Bob use sneak", "Bob use 2050 11 2050 sneak");
             BlockEntityGenericTypedContainer chest = game.Entity<BlockEntityGenericTypedContainer>(2050, 11, 2050);
             Assert.Equal("extrachests:chest-east", Code(game));
             Assert.Equal(("copper", 6, 30, 1.5f), (chest.type, chest.quantityColumns, chest.Inventory.Count, chest.MeshAngle));

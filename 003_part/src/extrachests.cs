@@ -53,7 +53,7 @@ namespace ExtraChests
                 return;
             }
             // This upgrade will only use its power if the player has access to the chest.
-            if (!byEntity.World.Claims.TryAccess(byPlayer, blockSel.Position, EnumBlockAccessFlags.BuildOrBreak))
+            if (blockSel == null || !byEntity.World.Claims.TryAccess(byPlayer, blockSel.Position, EnumBlockAccessFlags.BuildOrBreak))
             {
                 return;
             }
@@ -185,9 +185,9 @@ namespace ExtraChests
                     // This code will be used if the new chest has fewer or the same amount of columns as the old one
                     if (overflow <= 0 | overFlowEndLoop)
                     {
-                        for (int i = 0; i < oldInventory.Count; i++)
+                        for (int i = 0; i < newContainer.Inventory.Count; i++)
                         {
-                            newContainer.Inventory[i] = oldInventory[i];
+                            newContainer.Inventory[i] = i < oldInventory.Count ? oldInventory[i] : new ItemSlot(newContainer.Inventory);
                         }
                     }
                     newContainer.MarkDirty(true);

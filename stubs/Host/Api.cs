@@ -91,7 +91,7 @@ namespace Vintagestory.Host
         public EnumGameMode CurrentGameMode { get; set; }
         public bool NoClip { get; set; }
         public IPlayerInventoryManager InventoryManager => this;
-        public ItemSlot ActiveHotbarSlot { get; } = new ItemSlot();
+        public ItemSlot ActiveHotbarSlot { get; } = new ItemSlot(null);
         public int ClientId { get; set; }
         /// <summary>Seconds since the player's last line was heard; a line is noted once carried out, so /ping gives the time since the previous one.</summary>
         public float Ping => (host.ElapsedMilliseconds - LastHeardMs) / 1000f;
