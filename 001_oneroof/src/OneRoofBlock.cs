@@ -32,12 +32,12 @@ namespace oneroof.src
 
                 world.BlockAccessor.SetBlock(block.BlockId, blockSel.Position);
 
-                OneRoofEntity eek = GetBlockEntity<OneRoofEntity>(blockSel.Position);
+                OneRoofEntity entity = GetBlockEntity<OneRoofEntity>(blockSel.Position);
 
                 if (byPlayer.Entity.Controls.CtrlKey)
-                    eek.SetAttributes(Type.Alternate, tops[0].Index, true);
+                    entity.SetAttributes(Type.Alternate, tops[0].Index, true);
                 else
-                    eek.SetAttributes(Type.Standard, tops[0].Index, true);
+                    entity.SetAttributes(Type.Standard, tops[0].Index, true);
 
                 return true;
             }
@@ -52,18 +52,18 @@ namespace oneroof.src
 
         public override Cuboidf[] GetCollisionBoxes(IBlockAccessor blockAccessor, BlockPos pos)
         {
-            OneRoofEntity eek = blockAccessor.GetBlockEntity<OneRoofEntity>(pos);
-            if (eek != null)
-                return eek.GetCollisionBoxes();
+            OneRoofEntity entity = blockAccessor.GetBlockEntity<OneRoofEntity>(pos);
+            if (entity != null)
+                return entity.GetCollisionBoxes();
 
             return base.GetCollisionBoxes(blockAccessor, pos);
         }
 
         public override Cuboidf[] GetSelectionBoxes(IBlockAccessor blockAccessor, BlockPos pos)
         {
-            OneRoofEntity eek = blockAccessor.GetBlockEntity<OneRoofEntity>(pos);
-            if (eek != null)
-                return eek.GetCollisionBoxes();
+            OneRoofEntity entity = blockAccessor.GetBlockEntity<OneRoofEntity>(pos);
+            if (entity != null)
+                return entity.GetCollisionBoxes();
 
             return base.GetSelectionBoxes(blockAccessor, pos);
         }
@@ -78,9 +78,9 @@ namespace oneroof.src
 
         public override Cuboidf GetParticleBreakBox(IBlockAccessor blockAccessor, BlockPos pos, BlockFacing facing)
         {
-            OneRoofEntity eek = blockAccessor.GetBlockEntity<OneRoofEntity>(pos);
-            if (eek != null && eek.GetCollisionBoxes().Count() > 0)
-                return eek.GetCollisionBoxes()[0];
+            OneRoofEntity entity = blockAccessor.GetBlockEntity<OneRoofEntity>(pos);
+            if (entity != null && entity.GetCollisionBoxes().Count() > 0)
+                return entity.GetCollisionBoxes()[0];
 
             return base.GetParticleBreakBox(blockAccessor, pos, facing);
         }

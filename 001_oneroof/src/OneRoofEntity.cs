@@ -520,20 +520,20 @@ namespace oneroof.src
 
             // Cardinal directions and tests
             BlockFacing forward = BlockFacing.ALLFACES[Identity.Orientations.First()];
-            if (StandardAdjacentEntity(4)?.Identity.Orientations.Contains(Identity.Orientations.First()) == true)
+            if (StandardAdjacentEntity(BlockFacing.UP.Index)?.Identity.Orientations.Contains(Identity.Orientations.First()) == true)
             {
                 localstate |= RoofMatch.UP;
-                upinternal = StandardAdjacentEntity(4);
+                upinternal = StandardAdjacentEntity(BlockFacing.UP.Index);
             }
-            if (StandardAdjacentEntity(5)?.Identity.Orientations.Contains(Identity.Orientations.First()) == true)
+            if (StandardAdjacentEntity(BlockFacing.DOWN.Index)?.Identity.Orientations.Contains(Identity.Orientations.First()) == true)
             {
                 localstate |= RoofMatch.DOWN;
-                downinternal = StandardAdjacentEntity(5);
+                downinternal = StandardAdjacentEntity(BlockFacing.DOWN.Index);
             }
-            else if (StandardAdjacentEntity(5)?.Identity.SecondaryOrientations.Contains(Identity.Orientations.First()) == true)
+            else if (StandardAdjacentEntity(BlockFacing.DOWN.Index)?.Identity.SecondaryOrientations.Contains(Identity.Orientations.First()) == true)
             {
                 localstate |= RoofMatch.DOWN;
-                downinternal = StandardAdjacentEntity(5);
+                downinternal = StandardAdjacentEntity(BlockFacing.DOWN.Index);
                 localstate |= RoofMatch.SECONDARY;
             }
             if (AdjacentEntity(forward.Index)?.Identity.Orientations.Contains(forward.Index) == true)
@@ -726,12 +726,12 @@ namespace oneroof.src
                 {
                     if (StandardAdjacentEntity(i, BlockFacing.DOWN)?.Identity.Slope[INDEX_HOR] >= 3 || StandardAdjacentEntity(i, BlockFacing.DOWN)?.Identity.Placement[INDEX_HOR] == OneRoofElement.Placement.upper)
                     {
-                        RidgeIndex.Add((StandardAdjacentEntity(i, BlockFacing.DOWN), false, 5));
+                        RidgeIndex.Add((StandardAdjacentEntity(i, BlockFacing.DOWN), false, BlockFacing.DOWN.Index));
                     }
                 }
                 else if (StandardAdjacentEntity(i, BlockFacing.DOWN)?.Identity.SecondaryOrientations.Contains(BlockFacing.ALLFACES[i].Opposite.Index) == true)
                 {
-                    RidgeIndex.Add((StandardAdjacentEntity(i, BlockFacing.DOWN), true, 5));
+                    RidgeIndex.Add((StandardAdjacentEntity(i, BlockFacing.DOWN), true, BlockFacing.DOWN.Index));
                 }
 
                 if (StandardAdjacentEntity(i, BlockFacing.UP)?.Identity.Orientations.Contains(BlockFacing.ALLFACES[i].Index) == true)
@@ -757,33 +757,33 @@ namespace oneroof.src
                 foreach (var Index in RidgeIndex)
                 {
                     
-                    int type = Index.Item1.Identity.Slope[INDEX_VER] == 3 ? Index.Item1.Identity.Slope[INDEX_HOR] : Index.Item1.Identity.Slope[INDEX_VER];
+                    int slope = Index.Item1.Identity.Slope[INDEX_VER] == 3 ? Index.Item1.Identity.Slope[INDEX_HOR] : Index.Item1.Identity.Slope[INDEX_VER];
                     int supplementary = Index.Item1.Identity.Slope[INDEX_VER] == 3 ? INDEX_HOR : INDEX_VER;
 
-                    OneRoofElement.Placement place = type < 3 ? (Index.Item3 == 5 ? OneRoofElement.Placement.lower : OneRoofElement.Placement.upper) : (Index.Item1.Identity.Placement[supplementary] == OneRoofElement.Placement.lower ? OneRoofElement.Placement.upper : OneRoofElement.Placement.lower);
-                    Identity.Slope[INDEX_HOR] = Identity.Slope[INDEX_VER] = type;
+                    OneRoofElement.Placement place = slope < 3 ? (Index.Item3 == BlockFacing.DOWN.Index ? OneRoofElement.Placement.lower : OneRoofElement.Placement.upper) : (Index.Item1.Identity.Placement[supplementary] == OneRoofElement.Placement.lower ? OneRoofElement.Placement.upper : OneRoofElement.Placement.lower);
+                    Identity.Slope[INDEX_HOR] = Identity.Slope[INDEX_VER] = slope;
                     Identity.Placement[INDEX_HOR] = Identity.Placement[INDEX_VER] = place;
                     if (RidgeIndex.Count == 2)
                     {
                         if (HorizontalOrientationsAreOpposite(RidgeIndex[0].Item2? RidgeIndex[0].Item1.Identity.SecondaryOrientations.First(): RidgeIndex[0].Item1.Identity.Orientations.First(), RidgeIndex[1].Item2? RidgeIndex[1].Item1.Identity.SecondaryOrientations.First(): RidgeIndex[1].Item1.Identity.Orientations.First()))
                         {
                             int Orientation = Index.Item2 ? Index.Item1.Identity.SecondaryOrientations.First() : Index.Item1.Identity.Orientations.First();
-                            elements.Add(new OneRoofElement(BlockFacing.ALLFACES[Orientation].Code, type, OneRoofElement.Type.ridge, OneRoofElement.Variant.main, place, true));
-                            elements.Add(new OneRoofElement(BlockFacing.ALLFACES[Orientation].Code, type, OneRoofElement.Type.ridge, OneRoofElement.Variant.main, place));
+                            elements.Add(new OneRoofElement(BlockFacing.ALLFACES[Orientation].Code, slope, OneRoofElement.Type.ridge, OneRoofElement.Variant.main, place, true));
+                            elements.Add(new OneRoofElement(BlockFacing.ALLFACES[Orientation].Code, slope, OneRoofElement.Type.ridge, OneRoofElement.Variant.main, place));
                             continue;
                         }
                     }
                     if (Index.Item2 == false)
                     {
                         CornerOrientations.Add(Index.Item1.Identity.Orientations.First());
-                        elements.Add(new OneRoofElement(BlockFacing.ALLFACES[Index.Item1.Identity.Orientations.First()].Code, type, OneRoofElement.Type.ridge, OneRoofElement.Variant.hip, place, true));
-                        elements.Add(new OneRoofElement(BlockFacing.ALLFACES[Index.Item1.Identity.Orientations.First()].Code, type, OneRoofElement.Type.ridge, OneRoofElement.Variant.hip, place));
+                        elements.Add(new OneRoofElement(BlockFacing.ALLFACES[Index.Item1.Identity.Orientations.First()].Code, slope, OneRoofElement.Type.ridge, OneRoofElement.Variant.hip, place, true));
+                        elements.Add(new OneRoofElement(BlockFacing.ALLFACES[Index.Item1.Identity.Orientations.First()].Code, slope, OneRoofElement.Type.ridge, OneRoofElement.Variant.hip, place));
                     }
                     else
                     {
                         CornerOrientations.Add(Index.Item1.Identity.SecondaryOrientations.First());
-                        elements.Add(new OneRoofElement(BlockFacing.ALLFACES[Index.Item1.Identity.SecondaryOrientations.First()].Code, type, OneRoofElement.Type.ridge, OneRoofElement.Variant.hip, place, true));
-                        elements.Add(new OneRoofElement(BlockFacing.ALLFACES[Index.Item1.Identity.SecondaryOrientations.First()].Code, type, OneRoofElement.Type.ridge, OneRoofElement.Variant.hip, place));
+                        elements.Add(new OneRoofElement(BlockFacing.ALLFACES[Index.Item1.Identity.SecondaryOrientations.First()].Code, slope, OneRoofElement.Type.ridge, OneRoofElement.Variant.hip, place, true));
+                        elements.Add(new OneRoofElement(BlockFacing.ALLFACES[Index.Item1.Identity.SecondaryOrientations.First()].Code, slope, OneRoofElement.Type.ridge, OneRoofElement.Variant.hip, place));
                     }
                 }
                 if (CornerOrientations.Count > 0)
@@ -802,15 +802,15 @@ namespace oneroof.src
             {
                 foreach (var Index in EaveIndex)
                 {
-                    int type = Index.Item1.Identity.Slope[INDEX_VER] == 3 ? Index.Item1.Identity.Slope[INDEX_HOR] : Index.Item1.Identity.Slope[INDEX_VER];
+                    int slope = Index.Item1.Identity.Slope[INDEX_VER] == 3 ? Index.Item1.Identity.Slope[INDEX_HOR] : Index.Item1.Identity.Slope[INDEX_VER];
                     int supplementary = Index.Item1.Identity.Slope[INDEX_VER] == 3 ? INDEX_HOR : INDEX_VER;
                     OneRoofElement.Placement place = Index.Item1.Identity.Placement[supplementary];
-                    if (place == OneRoofElement.Placement.lower || type == 3)
+                    if (place == OneRoofElement.Placement.lower || slope == 3)
                     {
-                        elements.Add(new OneRoofElement(BlockFacing.ALLFACES[Index.Item2].Code, type, OneRoofElement.Type.eave, OneRoofElement.Variant.main, OneRoofElement.Placement.upper));
+                        elements.Add(new OneRoofElement(BlockFacing.ALLFACES[Index.Item2].Code, slope, OneRoofElement.Type.eave, OneRoofElement.Variant.main, OneRoofElement.Placement.upper));
                         Identity.EaveOrientations.Add(Index.Item2);
                         Identity.Placement[INDEX_HOR] = Identity.Placement[INDEX_VER] = place;
-                        Identity.Slope[INDEX_HOR] = Identity.Slope[INDEX_VER] = type;
+                        Identity.Slope[INDEX_HOR] = Identity.Slope[INDEX_VER] = slope;
                     }
                 }
             }
@@ -818,15 +818,15 @@ namespace oneroof.src
             {
                 foreach (var Index in CornerIndex)
                 {
-                    OneRoofElement.CornerOrientation type = (BlockFacing.ALLFACES[Index.Item4] == BlockFacing.ALLFACES[Index.Item3].GetCCW()) ? OneRoofElement.CornerOrientation.ccw : OneRoofElement.CornerOrientation.cw;
-                    elements.Add(new OneRoofElement(BlockFacing.ALLFACES[Index.Item3].Code, Index.Item1.Identity.Slope[INDEX_HOR], OneRoofElement.Type.eave, OneRoofElement.Variant.corner, OneRoofElement.Placement.upper, type));
-                    elements.Add(new OneRoofElement(BlockFacing.ALLFACES[Index.Item4].Code, Index.Item2.Identity.Slope[INDEX_HOR], OneRoofElement.Type.eave, OneRoofElement.Variant.corner, OneRoofElement.Placement.upper, (type == OneRoofElement.CornerOrientation.ccw) ? OneRoofElement.CornerOrientation.cw : OneRoofElement.CornerOrientation.ccw));
+                    OneRoofElement.CornerOrientation corner = (BlockFacing.ALLFACES[Index.Item4] == BlockFacing.ALLFACES[Index.Item3].GetCCW()) ? OneRoofElement.CornerOrientation.ccw : OneRoofElement.CornerOrientation.cw;
+                    elements.Add(new OneRoofElement(BlockFacing.ALLFACES[Index.Item3].Code, Index.Item1.Identity.Slope[INDEX_HOR], OneRoofElement.Type.eave, OneRoofElement.Variant.corner, OneRoofElement.Placement.upper, corner));
+                    elements.Add(new OneRoofElement(BlockFacing.ALLFACES[Index.Item4].Code, Index.Item2.Identity.Slope[INDEX_HOR], OneRoofElement.Type.eave, OneRoofElement.Variant.corner, OneRoofElement.Placement.upper, (corner == OneRoofElement.CornerOrientation.ccw) ? OneRoofElement.CornerOrientation.cw : OneRoofElement.CornerOrientation.ccw));
                 }
             }
             if (RidgeIndex.Count == 0 && EaveIndex.Count == 0 && CornerIndex.Count == 0)
             {
                 Identity.Slope[INDEX_HOR] = Identity.Slope[INDEX_VER] = 3;
-                Identity.Placement[0] = Identity.Placement[1] = OneRoofElement.Placement.upper;
+                Identity.Placement[INDEX_HOR] = Identity.Placement[INDEX_VER] = OneRoofElement.Placement.upper;
                 elements.Add(new OneRoofElement(BlockFacing.ALLFACES[Identity.Orientations.First()].Code, 3, OneRoofElement.Type.eave, OneRoofElement.Variant.main, OneRoofElement.Placement.upper));
             }
 
@@ -845,11 +845,9 @@ namespace oneroof.src
             _PerpendicularOrientations.Clear();
             Identity.PerpendicularOrientations.Clear();
             Identity.type = (OneRoofBlock.Type)tree.GetAsInt("Type", 0);
-            string TempoOrientations = tree.GetAsString("Orientations", null);
-            _orientations.AddRange(TempoOrientations.Split(",").Select(x => x.ToInt(0)));
+            _orientations.AddRange(tree.GetAsString("Orientations", null).Split(",").Select(x => x.ToInt(0)));
             Identity.Orientations.AddRange(_orientations);
-            string TempoPerpendicularOrientations = tree.GetAsString("PerpendicularOrientations", null);
-            _PerpendicularOrientations.AddRange(TempoPerpendicularOrientations.Split(",").Select(x => x.ToInt(0)));
+            _PerpendicularOrientations.AddRange(tree.GetAsString("PerpendicularOrientations", null).Split(",").Select(x => x.ToInt(0)));
             Identity.PerpendicularOrientations.AddRange(_PerpendicularOrientations);
             EnqueueRebuild();
             EnqueueSecondaryRebuild();
