@@ -22,7 +22,7 @@ namespace ExtraChests
         public override void Start(ICoreAPI api)
         {
             base.Start(api);
-            api.RegisterItemClass($"ChestUpgrade", typeof(ChestUpgrade));
+            api.RegisterItemClass("ChestUpgrade", typeof(ChestUpgrade));
         }
     }
 
@@ -67,8 +67,8 @@ namespace ExtraChests
             if (container == null){
                 return;
             }
-            string contains = this.Attributes["requiredTier"][LastCodePart(0)].ToString();
-            if (!container.type.Contains(contains)){
+            string requiredTier = this.Attributes["requiredTier"][LastCodePart(0)].ToString();
+            if (!container.type.Contains(requiredTier)){
                 ICoreClientAPI capi = api as ICoreClientAPI;
                 if (capi != null) {
                     capi.TriggerIngameError(this, "wrongchesttier", "Incorrect chest tier for this upgrade.");
@@ -139,14 +139,14 @@ namespace ExtraChests
                             reinforcementSystem.TryLock(blockSel.Position, byPlayer, reinforcement.LockedByItemCode);
                         }
                     }
-                    BlockEntityLabeledChest labeledChest1 = newContainer as BlockEntityLabeledChest;
-                    if (labeledChest1 != null && text != "")
+                    BlockEntityLabeledChest newLabeledChest = newContainer as BlockEntityLabeledChest;
+                    if (newLabeledChest != null && text != "")
                     {
-                        Traverse.Create(labeledChest1).Field("color").SetValue(chestColor);
-                        Traverse.Create(labeledChest1).Field("text").SetValue(text);
+                        Traverse.Create(newLabeledChest).Field("color").SetValue(chestColor);
+                        Traverse.Create(newLabeledChest).Field("text").SetValue(text);
                     }
 
-                    int totalRow = 0;
+                    int column = 0;
                     int k = 0;
                     int overflow = newContainer.quantityColumns - prevColumns;
                     int newColumns = newContainer.quantityColumns;
@@ -157,14 +157,14 @@ namespace ExtraChests
                     {
                         for (int i = 0; i < oldInventory.Count; i++)
                         {
-                            totalRow ++;
+                            column ++;
                             
                             // This part has to do with determining if we should place an item in a new row or not due to the new chest having more columns.
-                            if (overflow > 0 && totalRow > newColumns - overflow)
+                            if (overflow > 0 && column > newColumns - overflow)
                             {
-                                if (totalRow >= newColumns)
+                                if (column >= newColumns)
                                 {
-                                    totalRow = 0;
+                                    column = 0;
                                 }
                                 k++;
                                 i--;
