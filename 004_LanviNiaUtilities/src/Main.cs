@@ -154,7 +154,7 @@ namespace VintagestoryServerUtils
         {
             TimeSpan t = TimeSpan.FromMilliseconds(api.World.ElapsedMilliseconds);
             string uptime = string.Format("{0:D2}h:{1:D2}m:{2:D2}s", (int)t.TotalHours, t.Minutes, t.Seconds);
-            api.SendMessage((player as IPlayer), groupId, ("<icon name=wpRuins></icon><strong>Server Uptime: </strong>" + uptime).ToString(), EnumChatType.CommandSuccess, null);
+            api.SendMessage(player, groupId, "<icon name=wpRuins></icon><strong>Server Uptime: </strong>" + uptime, EnumChatType.CommandSuccess, null);
         }
 
         public override bool ShouldLoad(EnumAppSide side)
@@ -508,8 +508,8 @@ namespace VintagestoryServerUtils
 
             string blockCode = Lang.Get("game:block-" + withItemStack.Block.Code.Path);
             if (withItemStack.Block.Id <= 0) return;
-            blockLog.blockLog.Add(("[PLACED] " + DateTime.Now.ToString() +  "  X:" + blockSel.Position.X.ToString() + " Y:" + blockSel.Position.Y.ToString() + " Z:" + blockSel.Position.Z.ToString() +
-                " " + player.PlayerName + " [" + withItemStack.Block.Id + "]" + blockCode).ToString());
+            blockLog.blockLog.Add("[PLACED] " + DateTime.Now.ToString() +  "  X:" + blockSel.Position.X.ToString() + " Y:" + blockSel.Position.Y.ToString() + " Z:" + blockSel.Position.Z.ToString() +
+                " " + player.PlayerName + " [" + withItemStack.Block.Id + "]" + blockCode);
             api.StoreModConfig(blockLog, "MineNo\\" + WorldName() + "\\logs\\" + DateTime.Now.ToString("yyyy'-'MM'-'dd") + "_Blocklog.json");
         }
 
@@ -521,8 +521,8 @@ namespace VintagestoryServerUtils
             string blockCode = Lang.Get("game:block-" + api.World.Blocks[oldblockId].Code.Path);
             if (oldblockId <= 0) return;
 
-            blockLog.blockLog.Add(("[BROKE] " + DateTime.Now.ToString() + "  X:" + blockSel.Position.X.ToString() + " Y:" + blockSel.Position.Y.ToString() + " Z:" + blockSel.Position.Z.ToString() +
-                " " + player.PlayerName + " [" + oldblockId + "]" + blockCode).ToString());
+            blockLog.blockLog.Add("[BROKE] " + DateTime.Now.ToString() + "  X:" + blockSel.Position.X.ToString() + " Y:" + blockSel.Position.Y.ToString() + " Z:" + blockSel.Position.Z.ToString() +
+                " " + player.PlayerName + " [" + oldblockId + "]" + blockCode);
             api.StoreModConfig(blockLog, "MineNo\\" + WorldName() + "\\logs\\" + DateTime.Now.ToString("yyyy'-'MM'-'dd") + "_Blocklog.json");
         }
 
@@ -792,7 +792,7 @@ namespace VintagestoryServerUtils
                     {
                         playerData.players[getPlayerIdByUID(player.PlayerUID)].backPosition = new Vector3(player.WorldData.EntityPlayer.SidedPos.X, player.WorldData.EntityPlayer.SidedPos.Y, player.WorldData.EntityPlayer.SidedPos.Z);
 
-                        api.SendMessage(player, groupId, "Warping to " + args[0].ToString(), EnumChatType.CommandSuccess);
+                        api.SendMessage(player, groupId, "Warping to " + args[0], EnumChatType.CommandSuccess);
                         player.Entity.TeleportToDouble(serverWarps.warps[getWarpIdByName(args[0])].homeX, serverWarps.warps[getWarpIdByName(args[0])].homeY, serverWarps.warps[getWarpIdByName(args[0])].homeZ, null);
 
                         // Adds Cooldown based on if you have control server privileges or not.
@@ -826,7 +826,7 @@ namespace VintagestoryServerUtils
             else if (args.Length >= 0 && getWarpIdByName(args[0]) == -1) // Checks if warp already exists.
             {
                 serverWarps.warps.Add(new PlayerHomeInfo(args[0], player.WorldData.EntityPlayer.SidedPos.X, player.WorldData.EntityPlayer.SidedPos.Y, player.WorldData.EntityPlayer.SidedPos.Z));
-                api.SendMessage(player, groupId, "Made a new warp named " + args[0].ToString() + ".", EnumChatType.CommandSuccess);
+                api.SendMessage(player, groupId, "Made a new warp named " + args[0] + ".", EnumChatType.CommandSuccess);
                 ConfigSave();
 
             }
@@ -852,7 +852,7 @@ namespace VintagestoryServerUtils
                 if (args.Length >= 0 && getHomeIdByName(getPlayerIdByUID(player.PlayerUID), args[0]) == -1) // Checks if home already exists.
                 {
                     playerData.players[getPlayerIdByUID(player.PlayerUID)].homes.Add(new PlayerHomeInfo(args[0], player.WorldData.EntityPlayer.SidedPos.X, player.WorldData.EntityPlayer.SidedPos.Y, player.WorldData.EntityPlayer.SidedPos.Z));
-                    api.SendMessage(player, groupId, "Made a new home named " + args[0].ToString() + ".", EnumChatType.CommandSuccess);
+                    api.SendMessage(player, groupId, "Made a new home named " + args[0] + ".", EnumChatType.CommandSuccess);
                     ConfigSave();
 
                 }
@@ -889,20 +889,20 @@ namespace VintagestoryServerUtils
                 if (getHomeIdByName(getPlayerIdByUID(player.PlayerUID), args[0]) >= 0)
                 {
                     Random rnd = new Random();
-                    int idek = rnd.Next(1, 5);
-                    if (idek == 1)
+                    int messageNumber = rnd.Next(1, 5);
+                    if (messageNumber == 1)
                     {
                         api.SendMessage(player, groupId, "Ill just move " + args[0] + "... and it's gone!", EnumChatType.CommandSuccess);
                     }
-                    if (idek == 2)
+                    if (messageNumber == 2)
                     {
                         api.SendMessage(player, groupId, "Congratulations you just sold your home for $0 to no one!", EnumChatType.CommandSuccess);
                     }
-                    if (idek == 3)
+                    if (messageNumber == 3)
                     {
                         api.SendMessage(player, groupId, args[0] + " has been demolished into nothing!", EnumChatType.CommandSuccess);
                     }
-                    if (idek == 4)
+                    if (messageNumber == 4)
                     {
                         api.SendMessage(player, groupId, args[0] + " fell into a sinkhole that leads to the void.", EnumChatType.CommandSuccess);
                     }
@@ -948,7 +948,7 @@ namespace VintagestoryServerUtils
                         {
                             playerData.players[getPlayerIdByUID(player.PlayerUID)].backPosition = new Vector3(player.WorldData.EntityPlayer.SidedPos.X, player.WorldData.EntityPlayer.SidedPos.Y, player.WorldData.EntityPlayer.SidedPos.Z);
 
-                            api.SendMessage(player, groupId, "Teleporting to " + args[0].ToString(), EnumChatType.CommandSuccess);
+                            api.SendMessage(player, groupId, "Teleporting to " + args[0], EnumChatType.CommandSuccess);
                             player.Entity.TeleportToDouble(playerData.players[getPlayerIdByUID(player.PlayerUID)].homes[getHomeIdByName(getPlayerIdByUID(player.PlayerUID), args[0])].homeX, playerData.players[getPlayerIdByUID(player.PlayerUID)].homes[getHomeIdByName(getPlayerIdByUID(player.PlayerUID), args[0])].homeY, playerData.players[getPlayerIdByUID(player.PlayerUID)].homes[getHomeIdByName(getPlayerIdByUID(player.PlayerUID), args[0])].homeZ, null);
                             // Adds Cooldown based on if you have control server privileges or not.
                             if (player.HasPrivilege("controlserver") && !serverUtilsConfig.adminCooldown)
@@ -1003,11 +1003,11 @@ namespace VintagestoryServerUtils
                 {
                     send = (send + " " + args[i]);
                 }
-                this.api.BroadcastMessageToAllGroups(player.PlayerName + send, EnumChatType.Notification, (string)null);
+                this.api.BroadcastMessageToAllGroups(player.PlayerName + send, EnumChatType.Notification, null);
             }
             else
             {
-                this.api.BroadcastMessageToAllGroups(player.PlayerName + " has quit without a reason.", EnumChatType.Notification, (string)null);
+                this.api.BroadcastMessageToAllGroups(player.PlayerName + " has quit without a reason.", EnumChatType.Notification, null);
             }
             player.Disconnect();
         }
@@ -1123,7 +1123,7 @@ namespace VintagestoryServerUtils
                 }
                 else
                 {
-                    api.BroadcastMessageToAllGroups(player.PlayerName + tempMessage, EnumChatType.Notification, (string)null);
+                    api.BroadcastMessageToAllGroups(player.PlayerName + tempMessage, EnumChatType.Notification, null);
                 }
                 
             }
@@ -1135,7 +1135,7 @@ namespace VintagestoryServerUtils
                 }
                 else
                 {
-                    api.BroadcastMessageToAllGroups(player.PlayerName + " Doesn't know how to use /me", EnumChatType.Notification, (string)null);
+                    api.BroadcastMessageToAllGroups(player.PlayerName + " Doesn't know how to use /me", EnumChatType.Notification, null);
                 }   
             }
         }
@@ -1197,8 +1197,8 @@ namespace VintagestoryServerUtils
 
         private async void DBG(IServerPlayer player, int groupId, CmdArgs args) // teleports a player randomly on the map.
         {
-            int rndX = Convert.ToInt32(Math.Abs(api.World.Rand.Next(api.WorldManager.MapSizeX)));
-            int rndZ = Convert.ToInt32(Math.Abs(api.World.Rand.Next(api.WorldManager.MapSizeZ)));
+            int rndX = Math.Abs(api.World.Rand.Next(api.WorldManager.MapSizeX));
+            int rndZ = Math.Abs(api.World.Rand.Next(api.WorldManager.MapSizeZ));
             api.WorldManager.LoadChunkColumnPriority(rndX / 32, rndZ / 32);
             api.BroadcastMessageToAllGroups("Loading Chunk Please Wait...", EnumChatType.CommandSuccess);
             await Task.Delay(5000);
@@ -1231,7 +1231,6 @@ namespace VintagestoryServerUtils
                     try
                     {
                         int radius = int.Parse(args[0]);
-                        int radius2 = int.Parse(args[0]);
 
                         if (radius > Math.Abs(api.WorldManager.MapSizeX / 2) - 1000)
                         {
@@ -1243,8 +1242,8 @@ namespace VintagestoryServerUtils
                             radius = Math.Abs(api.WorldManager.MapSizeZ / 2) - 1000;
                         }
 
-                        int rndX = Convert.ToInt32(api.WorldManager.MapSizeX / 2) + api.World.Rand.Next(-radius, radius);
-                        int rndZ = Convert.ToInt32(api.WorldManager.MapSizeZ / 2) + api.World.Rand.Next(-radius, radius);
+                        int rndX = api.WorldManager.MapSizeX / 2 + api.World.Rand.Next(-radius, radius);
+                        int rndZ = api.WorldManager.MapSizeZ / 2 + api.World.Rand.Next(-radius, radius);
                         api.WorldManager.LoadChunkColumnPriority(rndX / 32, rndZ / 32);
                         api.BroadcastMessageToAllGroups("Loading Chunk Please Wait " + serverUtilsConfig.rtpSearchTimer.ToString() + " seconds...", EnumChatType.CommandSuccess);
                         await Task.Delay(1000 * serverUtilsConfig.rtpSearchTimer);
@@ -1284,8 +1283,8 @@ namespace VintagestoryServerUtils
                 }
                 else
                 {
-                    int rndX = Convert.ToInt32(api.WorldManager.MapSizeX / 2) + api.World.Rand.Next(Convert.ToInt32((-api.WorldManager.MapSizeX / 8) * 0.25), Convert.ToInt32((api.WorldManager.MapSizeX / 8) * 0.25));
-                    int rndZ = Convert.ToInt32(api.WorldManager.MapSizeZ / 2) + api.World.Rand.Next(Convert.ToInt32((-api.WorldManager.MapSizeZ / 8) * 0.25), Convert.ToInt32((api.WorldManager.MapSizeZ / 8) * 0.25));
+                    int rndX = api.WorldManager.MapSizeX / 2 + api.World.Rand.Next(Convert.ToInt32((-api.WorldManager.MapSizeX / 8) * 0.25), Convert.ToInt32((api.WorldManager.MapSizeX / 8) * 0.25));
+                    int rndZ = api.WorldManager.MapSizeZ / 2 + api.World.Rand.Next(Convert.ToInt32((-api.WorldManager.MapSizeZ / 8) * 0.25), Convert.ToInt32((api.WorldManager.MapSizeZ / 8) * 0.25));
 
                     api.WorldManager.LoadChunkColumnPriority(rndX / 32, rndZ / 32);
                     api.BroadcastMessageToAllGroups("Loading Chunk Please Wait " + serverUtilsConfig.rtpSearchTimer.ToString() + " seconds...", EnumChatType.CommandSuccess);
