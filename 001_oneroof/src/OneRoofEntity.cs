@@ -653,18 +653,17 @@ namespace oneroof.src
             OneRoofElement.Variant localshape = ((localstate & RoofMatch.CORNER) == RoofMatch.CORNER ? OneRoofElement.Variant.corner : OneRoofElement.Variant.main);
 
             elements.Clear() ;
-            BlockFacing gridded = BlockFacing.ALLFACES[Identity.Orientations.First()];
             // The horizontal slope is always easier to address and the vertical slope is much more complicated and difficult to manage and more prone to error.
             if (Identity.Slope[INDEX_VER] > 3)
             {
                 if (localshape == OneRoofElement.Variant.main)
                 {
-                    elements.Add(new OneRoofElement(gridded.Code, Identity.Slope[INDEX_VER], OneRoofElement.Type.roof, localshape, Identity.Placement[INDEX_VER]));
-                    elements.Add(new OneRoofElement(gridded.Code, Identity.Slope[INDEX_VER], OneRoofElement.Type.roof, localshape, Identity.Placement[INDEX_VER], true));
+                    elements.Add(new OneRoofElement(forward.Code, Identity.Slope[INDEX_VER], OneRoofElement.Type.roof, localshape, Identity.Placement[INDEX_VER]));
+                    elements.Add(new OneRoofElement(forward.Code, Identity.Slope[INDEX_VER], OneRoofElement.Type.roof, localshape, Identity.Placement[INDEX_VER], true));
                 }
                 else if (localshape == OneRoofElement.Variant.corner)
                 {
-                    elements.Add(new OneRoofElement(gridded.Code, Identity.Slope[INDEX_VER], OneRoofElement.Type.roof, localshape, Identity.Placement[INDEX_VER], localcorner));
+                    elements.Add(new OneRoofElement(forward.Code, Identity.Slope[INDEX_VER], OneRoofElement.Type.roof, localshape, Identity.Placement[INDEX_VER], localcorner));
                     OneRoofElement.CornerOrientation InverseCorner = localcorner == OneRoofElement.CornerOrientation.ccw ? OneRoofElement.CornerOrientation.cw : OneRoofElement.CornerOrientation.ccw;
                     elements.Add(new OneRoofElement(BlockFacing.ALLFACES[localordinal].Code, Identity.Slope[INDEX_VER], OneRoofElement.Type.roof, localshape, Identity.Placement[INDEX_VER], InverseCorner));
                 }
@@ -673,12 +672,12 @@ namespace oneroof.src
             {
                 if (localshape == OneRoofElement.Variant.main)
                 {
-                    elements.Add(new OneRoofElement(gridded.Code, Identity.Slope[INDEX_HOR], OneRoofElement.Type.roof, localshape, Identity.Placement[INDEX_HOR]));
-                    elements.Add(new OneRoofElement(gridded.Code, Identity.Slope[INDEX_HOR], OneRoofElement.Type.roof, localshape, Identity.Placement[INDEX_HOR], true));
+                    elements.Add(new OneRoofElement(forward.Code, Identity.Slope[INDEX_HOR], OneRoofElement.Type.roof, localshape, Identity.Placement[INDEX_HOR]));
+                    elements.Add(new OneRoofElement(forward.Code, Identity.Slope[INDEX_HOR], OneRoofElement.Type.roof, localshape, Identity.Placement[INDEX_HOR], true));
                 }
                 else if (localshape == OneRoofElement.Variant.corner)
                 {
-                    elements.Add(new OneRoofElement(gridded.Code, Identity.Slope[INDEX_HOR], OneRoofElement.Type.roof, localshape, Identity.Placement[INDEX_HOR], localcorner));
+                    elements.Add(new OneRoofElement(forward.Code, Identity.Slope[INDEX_HOR], OneRoofElement.Type.roof, localshape, Identity.Placement[INDEX_HOR], localcorner));
                     OneRoofElement.CornerOrientation InverseCorner = localcorner == OneRoofElement.CornerOrientation.ccw ? OneRoofElement.CornerOrientation.cw : OneRoofElement.CornerOrientation.ccw;
                     elements.Add(new OneRoofElement(BlockFacing.ALLFACES[localordinal].Code, Identity.Slope[INDEX_HOR], OneRoofElement.Type.roof, localshape, Identity.Placement[INDEX_HOR], InverseCorner));
                 }
@@ -688,12 +687,12 @@ namespace oneroof.src
             {
                 if (localshape == OneRoofElement.Variant.main)
                 {
-                    elements.Add(new OneRoofElement(gridded.Code, 3, OneRoofElement.Type.roof, localshape, OneRoofElement.Placement.middle));
-                    elements.Add(new OneRoofElement(gridded.Code, 3, OneRoofElement.Type.roof, localshape, OneRoofElement.Placement.middle, true));
+                    elements.Add(new OneRoofElement(forward.Code, 3, OneRoofElement.Type.roof, localshape, OneRoofElement.Placement.middle));
+                    elements.Add(new OneRoofElement(forward.Code, 3, OneRoofElement.Type.roof, localshape, OneRoofElement.Placement.middle, true));
                 }
                 else if (localshape == OneRoofElement.Variant.corner)
                 {
-                    elements.Add(new OneRoofElement(gridded.Code, 3, OneRoofElement.Type.roof, localshape, OneRoofElement.Placement.middle, localcorner));
+                    elements.Add(new OneRoofElement(forward.Code, 3, OneRoofElement.Type.roof, localshape, OneRoofElement.Placement.middle, localcorner));
                     OneRoofElement.CornerOrientation InverseCorner = localcorner == OneRoofElement.CornerOrientation.ccw ? OneRoofElement.CornerOrientation.cw : OneRoofElement.CornerOrientation.ccw;
                     elements.Add(new OneRoofElement(BlockFacing.ALLFACES[localordinal].Code, 3, OneRoofElement.Type.roof, localshape, OneRoofElement.Placement.middle, InverseCorner));
                 }
