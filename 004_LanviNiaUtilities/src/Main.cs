@@ -1015,7 +1015,6 @@ namespace VintagestoryServerUtils
         private void PlayersList(IServerPlayer player, int groupId, CmdArgs args)
         {
             int playersOnline = 0;
-            string onlinePlayers = "";
             api.SendMessage(player, groupId, "<icon name=wpPlayer></icon><strong>Players Online:</strong>", EnumChatType.CommandSuccess);
             for (int i = 0; i < api.Server.Players.Length; i++)
             {
